@@ -85,7 +85,7 @@ namespace FENROZA.BackEnd.MediaDB
         {
             get
             {
-                return Common.AppDataPath + @"\MediaDB\Resources\CreateDB.sql";
+                return FENROZA.Common.Common.AppDataPath + @"\MediaDB\Resources\CreateDB.sql";
             }
         }
 
@@ -96,7 +96,7 @@ namespace FENROZA.BackEnd.MediaDB
         {
             get
             {
-                string userDir = Common.UserDataPath;
+                string userDir = FENROZA.Common.Common.UserDataPath;
 
                 // trim this assembly's file name and tack on .sdf
                 return Path.Combine(userDir, string.Format("{0}.sdf", Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().Location)));
