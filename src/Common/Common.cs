@@ -21,13 +21,13 @@ namespace FENROZA.Common
         }
 
         /// <summary>
-        /// The folder the program and this library are installed in.
+        /// The folder this library is installed in (not a shadow copy's).
         /// </summary>
         public static string AppDataPath
         {
             get
             {
-                return AppDomain.CurrentDomain.BaseDirectory;
+                return Path.GetDirectoryName(new Uri(typeof(Common).Assembly.CodeBase).LocalPath);
             }
         }
 
