@@ -64,7 +64,7 @@ namespace FENROZA.BackEnd.Tests
         {
             FileCrawler crawler = FileCrawler.Instance;
             string photo = Host.WriteImage(Path.Combine(Host.MediaFolder, "portrait.png"), 300, 600, ImageFormat.Png);
-            // Whole seconds, which Mono's File.SetLastWriteTime copies to the thumbnail exactly.
+            // Mono's File.SetLastWriteTime keeps whole microseconds only: a time it can copy exactly.
             File.SetLastWriteTime(photo, DateTime.Today);
             ContentItem item = DBHelpers.CreateContentItem(null, null, "portrait", 0, Host.MediaFolder, "", photo, _dal.GetFileType("Photo").IdxFileTypes, _dal.GetProvider("ThumbnailTest").IdxProviderNames);
             _dal.AddContentItem(item);

@@ -121,6 +121,7 @@ namespace FENROZA.BackEnd.Tests
             FileType type = _dal.GetFileType("New kind");
             Assert.True(type.IdxFileTypes > 0);
             Assert.Equal(type.IdxFileTypes, _dal.GetFileType("New kind").IdxFileTypes);
+            Assert.Equal(type.IdxFileTypes, _dal.GetFileType("NEW KIND").IdxFileTypes);
             Assert.Equal("New kind", _dal.GetFileType(type.IdxFileTypes).Name);
             Assert.NotEqual(type.IdxFileTypes, _dal.GetFileType("Other kind").IdxFileTypes);
 
