@@ -48,6 +48,9 @@ namespace FENROZA.BackEnd.Tests
             Task.Run(() => FileCrawler.Instance).Wait();
         }
 
+        /// <summary>
+        /// Does the host's part once, before the first test that calls it.
+        /// </summary>
         internal static void Start()
         {
         }
