@@ -63,6 +63,14 @@ namespace FENROZA.BackEnd.Tests
             _dal.RemoveContentItems(new List<ContentItem> { batch[1], four });
             Assert.False(File.Exists(thumbnail));
             Assert.Equal(new[] { "add three" }, Names(_dal.GetContentItems(d => d.ProviderName.Name == "AddTest")));
+
+            ContentItem path = Host.NewItem(@"C:\users\caf\u00e9", "Photo", "AddTest");
+            path.Owner = "Somebody";
+            path.Url = batch[2].Url;
+            Assert.True(_dal.AddContentItem(path));
+            ContentItem read = _dal.GetContentItems(d => d.IdxContentItems == path.IdxContentItems).Single();
+            Assert.Equal(@"C:\users\café", read.DisplayName);
+            Assert.Equal("Somebody", read.Owner);
         }
 
         [Fact]
@@ -87,14 +95,14 @@ namespace FENROZA.BackEnd.Tests
         }
 
         [Fact]
-        public void SearchNeedsTheOwnersOfMatchingAliasesToo()
+        public void SearchFindsTheOwnersOfMatchingAliasesToo()
         {
-            Host.AddItem("ybob with yrobert", "Photo", "AliasSearchTest");
             Host.AddItem("ybob alone", "Photo", "AliasSearchTest");
-            Assert.Equal(2, _dal.GetContentItems("ybob", null, int.MaxValue, MediaSort.None).Count);
+            Host.AddItem("yrobert alone", "Photo", "AliasSearchTest");
+            Assert.Equal(new[] { "ybob alone" }, Names(_dal.GetContentItems("ybob", null, int.MaxValue, MediaSort.None)));
 
             _dal.AddAlias("Ybobby", "Yrobert", null);
-            Assert.Equal(new[] { "ybob with yrobert" }, Names(_dal.GetContentItems("ybob", null, int.MaxValue, MediaSort.None)));
+            Assert.Equal(new[] { "ybob alone", "yrobert alone" }, Names(_dal.GetContentItems("ybob", null, int.MaxValue, MediaSort.None)));
             _dal.RemoveAlias(_dal.GetAlises().Single(a => a.Alias == "Ybobby"));
         }
 
@@ -200,13 +208,13 @@ namespace FENROZA.BackEnd.Tests
         public void ListsSocialGroupsFromExtraInfo()
         {
             Host.AddItem("tweet one", "Social", "Twitter", i => { i.Location = "twitter"; i.ExtraInfo = "[group=Family]"; });
-            Host.AddItem("tweet two", "Social", "Twitter", i => { i.Location = "twitter"; i.ExtraInfo = "[group=Family]"; });
+            Host.AddItem("tweet two", "Social", "Twitter", i => { i.Location = "twitter"; i.ExtraInfo = "[group=Friends] [group=Family]"; });
             Host.AddItem("post one", "Social", "Facebook", i => { i.Location = "facebook"; i.ExtraInfo = "[group=Work]"; });
             Host.AddItem("post two", "Social", "Facebook", i => { i.Location = "facebook"; i.ExtraInfo = "[group=a=b]"; });
 
-            Assert.Equal(new[] { "Family" }, _dal.GetGroups(SocialGroup.Twitter));
+            Assert.Equal(new[] { "Family", "Friends" }, _dal.GetGroups(SocialGroup.Twitter));
             Assert.Equal(new[] { "Work" }, _dal.GetGroups(SocialGroup.Facebook));
-            Assert.Equal(new[] { "Family", "Work" }, _dal.GetGroups(SocialGroup.All));
+            Assert.Equal(new[] { "Family", "Friends", "Work" }, _dal.GetGroups(SocialGroup.All));
         }
 
         [Fact]

@@ -65,7 +65,7 @@ namespace FENROZA.BackEnd.MediaDB
 
         private static string DecodeEncodedNonAsciiCharacters(string value)
         {
-            return System.Text.RegularExpressions.Regex.Replace(value, @"\\u(?<Value>[a-zA-Z0-9]{4})", m => ((char)int.Parse(m.Groups["Value"].Value, System.Globalization.NumberStyles.HexNumber)).ToString());
+            return value == null ? null : System.Text.RegularExpressions.Regex.Replace(value, @"\\u(?<Value>[a-fA-F0-9]{4})", m => ((char)int.Parse(m.Groups["Value"].Value, System.Globalization.NumberStyles.HexNumber)).ToString());
         }
 
         private void attach_RecentItems(RecentItem entity)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -22,7 +23,7 @@ namespace FENROZA.BackEnd.MediaDB
         /// The first kind worked out for an index stays for the life of the process, including None
         /// when FileType was null or its name unknown on that first read.
         /// </summary>
-        private static Dictionary<long, FileKind> _FileKindDictionary = new Dictionary<long, FileKind>();
+        private static ConcurrentDictionary<long, FileKind> _FileKindDictionary = new ConcurrentDictionary<long, FileKind>();
         public FileKind FileKind
         {
             get
@@ -38,8 +39,8 @@ namespace FENROZA.BackEnd.MediaDB
                     else
                     {
                         // A miss takes the lock, and the key is checked again inside it so two
-                        // threads missing together add the entry once. A second Add of the same
-                        // key would throw and end up as None below.
+                        // threads missing together add the entry once. The dictionary is concurrent,
+                        // so the reads outside the lock are safe while an entry is added.
                         lock (_FileKindDictionary)
                         {
                             if (_FileKindDictionary.ContainsKey(FileTypesIdx))
@@ -80,7 +81,7 @@ namespace FENROZA.BackEnd.MediaDB
                                             break;
                                     }
                                 }
-                                _FileKindDictionary.Add(_FileTypesIdx, kind);
+                                _FileKindDictionary.TryAdd(_FileTypesIdx, kind);
                             }
                         }
                     }
@@ -147,7 +148,7 @@ namespace FENROZA.BackEnd.MediaDB
         public IList<string> GetGroups()
         {
             List<string> groups = new List<string>();
-            Regex rgx = new Regex(@"\[group=.*\]", RegexOptions.IgnoreCase);
+            Regex rgx = new Regex(@"\[group=.*?\]", RegexOptions.IgnoreCase);
 
             if (this.ExtraInfo != null)
             {

@@ -151,12 +151,12 @@ namespace FENROZA.BackEnd.MediaDB
             System.Linq.Expressions.InvocationExpression invokedExpr
                 = System.Linq.Expressions.Expression.Invoke(second, first.Parameters.Cast<System.Linq.Expressions.Expression>());
             return System.Linq.Expressions.Expression.Lambda<Func<T, bool>>
-                (System.Linq.Expressions.Expression.AndAlso(first.Body, invokedExpr), first.Parameters);
+                (System.Linq.Expressions.Expression.OrElse(first.Body, invokedExpr), first.Parameters);
         }
 
         /// <summary>
         /// The filters combine with AND in this order: the caller's predicate, then the search term
-        /// together with any alias owners, then the provider/kind category, then sort, then the
+        /// or any alias owner, then the provider/kind category, then sort, then the
         /// result limit. The limit is applied after sorting, so it keeps the top N of the sorted
         /// order.
         /// </summary>
@@ -199,7 +199,7 @@ namespace FENROZA.BackEnd.MediaDB
                         {
                             
                             // For example, a term "bob" that matches the alias "Bobby" owned by
-                            // "Robert" adds "ROBERT". The items must then also contain "ROBERT".
+                            // "Robert" adds "ROBERT". Items containing "ROBERT" are then found too.
                             foreach (Aliase alias in aliases)
                             {
                                 if (alias.Alias.ToUpper().Contains(searchTerm.ToUpper()))
@@ -209,10 +209,10 @@ namespace FENROZA.BackEnd.MediaDB
                             }
                         }
 
-                        // The seed is "true" so that the first Combine has something to AND with.
-                        // Each entry in the list is ANDed, not ORed, so an item must contain the
-                        // term and every matching owner.
-                        System.Linq.Expressions.Expression<Func<ContentItem, bool>> clause22 = d => true;
+                        // The seed is "false" so that the first Combine has something to OR with.
+                        // Each entry in the list is ORed, so an item must contain the term or any
+                        // matching owner.
+                        System.Linq.Expressions.Expression<Func<ContentItem, bool>> clause22 = d => false;
 
                         foreach (string item in providerList)
                         {
@@ -470,8 +470,8 @@ namespace FENROZA.BackEnd.MediaDB
                 // The seconds and sub-second ticks are dropped. For example, 10:42:37.5 is stored
                 // as 10:42:00.
                 DateTime modifiedTime = data.ModifiedTime.AddTicks(-(data.ModifiedTime.Ticks % TimeSpan.TicksPerMinute));
-                // The stored Owner is always the current Windows user, never data.Owner.
-                string userName = DecodeEncodedNonAsciiCharacters(Environment.UserName ?? String.Empty);
+                // An item without an Owner is stored with the current Windows user as its owner.
+                string userName = String.IsNullOrEmpty(data.Owner) ? DecodeEncodedNonAsciiCharacters(Environment.UserName ?? String.Empty) : data.Owner;
                 string width = (data.Width != null ? (data.Width.Value.ToString()) : "0");
                 string duration = (data.Duration != null ? (data.Duration.Value.ToString()) : "0");
                 // A missing ItemTypeIdx is inserted as SQL NULL. The other missing numbers are
@@ -499,10 +499,12 @@ namespace FENROZA.BackEnd.MediaDB
                     int count = myCmd.ExecuteNonQuery();
                     if (count == 1)
                     {
-                        // The new row is found again by Url, and the first match is taken. If
-                        // several rows share that Url, the index may belong to a different row.
-                        var ret222 = GetContentItems(ci => ci.Url == data.Url).FirstOrDefault().IdxContentItems;
-                        data.IdxContentItems = ret222;
+                        // The new row's index is read back on the same connection, so it is
+                        // this insert's whatever its Url.
+                        using (SqlCeCommand idCmd = new SqlCeCommand("SELECT @@IDENTITY", _connection))
+                        {
+                            data.IdxContentItems = Convert.ToInt64(idCmd.ExecuteScalar());
+                        }
                         return true;
                     }
                     else
@@ -984,16 +986,16 @@ namespace FENROZA.BackEnd.MediaDB
                             try
                             {
                                 // The thumbnail file is deleted before the row. If the delete
-                                // throws, the row is kept, and the error is swallowed.
+                                // throws, the row is kept, and the error is logged.
                                 if (!String.IsNullOrEmpty(item.LocalThumbnailPath) && File.Exists(item.LocalThumbnailPath))
                                 {
                                     File.Delete(item.LocalThumbnailPath);
                                 }
                                 RemoveContentItem(itm);
                             } 
-                            catch(Exception)
+                            catch(Exception ex)
                             {
-
+                                FENROZA.Common.Utility.LogFile.LogLine("MediaDbDAL", "Caught Exception in RemoveContentItems", ex);
                             }
                         }
                     }
@@ -1085,27 +1087,30 @@ namespace FENROZA.BackEnd.MediaDB
         }
 
         /// <summary>
-        /// This does not take _dataContextLock, even though it uses the shared connection. Rows are
-        /// matched by Url, so every row with that Url gets the path.
+        /// This takes _dataContextLock, because it uses the shared connection. Rows are matched by
+        /// Url, so every row with that Url gets the path.
         /// </summary>
         public void UpdateThumbnails(IEnumerable<ContentItem> list)
         {
             string cmdText = "";
-            foreach (ContentItem itm in list)
+            lock (_dataContextLock)
             {
-                try
+                foreach (ContentItem itm in list)
                 {
-                    cmdText = "UPDATE CONTENTITEMS SET LocalThumbnailPath=@LocalThumbnailPath WHERE URL=@Url";
-                    using (SqlCeCommand myCmd = new SqlCeCommand(cmdText, _connection))
+                    try
                     {
-                        AddParameter(myCmd, "@LocalThumbnailPath", itm.LocalThumbnailPath);
-                        AddParameter(myCmd, "@Url", itm.Url);
-                        int count = myCmd.ExecuteNonQuery();
+                        cmdText = "UPDATE CONTENTITEMS SET LocalThumbnailPath=@LocalThumbnailPath WHERE URL=@Url";
+                        using (SqlCeCommand myCmd = new SqlCeCommand(cmdText, _connection))
+                        {
+                            AddParameter(myCmd, "@LocalThumbnailPath", itm.LocalThumbnailPath);
+                            AddParameter(myCmd, "@Url", itm.Url);
+                            int count = myCmd.ExecuteNonQuery();
+                        }
                     }
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine(ex.Message);
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(ex.Message);
+                    }
                 }
             }
         }
@@ -1120,7 +1125,7 @@ namespace FENROZA.BackEnd.MediaDB
         {
             return Regex.Replace(
                 value,
-                @"\\u(?<Value>[a-zA-Z0-9]{4})",
+                @"\\u(?<Value>[a-fA-F0-9]{4})",
                 delegate(Match m)
                 {
                     return ((char)int.Parse(m.Groups["Value"].Value, NumberStyles.HexNumber)).ToString();
