@@ -437,20 +437,25 @@ namespace FENROZA.BackEnd.FileCrawling
 				// title at offset 3, a 30-byte artist at offset 33, and a 30-byte album at offset
 				// 63.
 				byte[] MP3Tag = new Byte[128];
+				int BytesRead;
 
-				// seek to the beginning of the TAG region
-				fs.Seek(-128, SeekOrigin.End);
+				// the stream is closed even when the seek throws on a file shorter than the tag
+				using (fs)
+				{
+					// seek to the beginning of the TAG region
+					fs.Seek(-128, SeekOrigin.End);
 
-				// read in the ID3 TAG Header information
-				int BytesRead = fs.Read(MP3Tag, 0, 128);
+					// read in the ID3 TAG Header information
+					BytesRead = fs.Read(MP3Tag, 0, 128);
 
-				// close the filestream the resource is no longer needed
-				fs.Close();
+					// close the filestream the resource is no longer needed
+					fs.Close();
+				}
 
 				// make sure the MP3 tag is actually valid
 				if (BytesRead >= 128)
 				{
-					Encoding AscSC = new UTF8Encoding();
+					Encoding AscSC = Encoding.GetEncoding("ISO-8859-1");
 					String strTAG = AscSC.GetString(MP3Tag, 0, 128);
 
 					if (strTAG.Substring(0, 3) == "TAG")
@@ -501,7 +506,9 @@ namespace FENROZA.BackEnd.FileCrawling
             OleDbCommand command = new OleDbCommand(queryString, conn);
 			// A timeout of zero lets the query over the whole index run as long as it needs.
 			command.CommandTimeout = 0;
-			OleDbDataReader dataReader = command.ExecuteReader();
+			using (conn)
+			using (command)
+			using (OleDbDataReader dataReader = command.ExecuteReader())
 			{
 				var items = new List<ContentItem>();
 				//Iterate the reader
@@ -558,7 +565,7 @@ namespace FENROZA.BackEnd.FileCrawling
 
                         // The MP3 tag on disk is read only when the index gave neither an album
                         // nor an artist.
-                        if ( Path.GetExtension(url.Item1).Contains("mp3") && string.IsNullOrEmpty(album) && string.IsNullOrEmpty(artist))
+                        if ( Path.GetExtension(url.Item1).ToLower().Contains("mp3") && string.IsNullOrEmpty(album) && string.IsNullOrEmpty(artist))
 						{
 							ReadMP3Tag(url.Item1, ref artist, ref album);
 						}

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Data.OleDb
 {
-    public sealed class OleDbConnection
+    public sealed class OleDbConnection : IDisposable
     {
         public OleDbConnection(string connectionString)
         {
@@ -23,9 +23,13 @@ namespace System.Data.OleDb
         public void Close()
         {
         }
+
+        public void Dispose()
+        {
+        }
     }
 
-    public sealed class OleDbCommand
+    public sealed class OleDbCommand : IDisposable
     {
         private string _query;
 
@@ -35,6 +39,10 @@ namespace System.Data.OleDb
         }
 
         public int CommandTimeout { get; set; }
+
+        public void Dispose()
+        {
+        }
 
         /// <summary>
         /// Answers "SELECT properties from SYSTEMINDEX [where "property" LIKE 'pattern' AND ...]"
@@ -91,7 +99,7 @@ namespace System.Data.OleDb
         }
     }
 
-    public sealed class OleDbDataReader
+    public sealed class OleDbDataReader : IDisposable
     {
         private IEnumerator<object[]> _rows;
 
@@ -103,6 +111,11 @@ namespace System.Data.OleDb
         public bool Read()
         {
             return _rows.MoveNext();
+        }
+
+        public void Dispose()
+        {
+            _rows.Dispose();
         }
 
         public object GetValue(int ordinal)
