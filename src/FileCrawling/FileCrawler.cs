@@ -88,14 +88,13 @@ namespace FENROZA.BackEnd.FileCrawling
 		{
 			get
 			{
-				string _userDataPath = FENROZA.Common.Common.UserDataPath;
-				return Path.Combine(_userDataPath, "Thumbnails");
+				return Path.Combine(FENROZA.Common.Common.UserDataPath, "Thumbnails");
 			}
 		}
 		#endregion
 
 
-        private int _thumnailBuffer = Settings.Default.FileCrawlerDefaultThumbnailBuffer;
+        private int _thumbnailBuffer = Settings.Default.FileCrawlerDefaultThumbnailBuffer;
 
         private int _thumbnailWidth = Settings.Default.FileCrawlerDefaultThumbnailWidth;
 
@@ -151,7 +150,7 @@ namespace FENROZA.BackEnd.FileCrawling
 
         public void SetThumbnailBuffer(int buffer)
         {
-            _thumnailBuffer = buffer;
+            _thumbnailBuffer = buffer;
         }
 
         public void SetThumbnailWidth(int width)
@@ -233,30 +232,30 @@ namespace FENROZA.BackEnd.FileCrawling
 
                     //interate over the new items in bundles of n, save off metadata, update thumbnails, then reporting progress
                     //to the UI
-					List<List<ContentItem>> newList = new List<List<ContentItem>>();
-					int listIndex = 0;
-					newList.Add(new List<ContentItem>());
+					List<List<ContentItem>> batches = new List<List<ContentItem>>();
+					int batchIndex = 0;
+					batches.Add(new List<ContentItem>());
 					for (int i = 0; i < addedItems.Count; i++)
 					{
-						newList[listIndex].Add(addedItems[i]);
-						// A batch is flushed when it reaches _thumnailBuffer items or at the last
+						batches[batchIndex].Add(addedItems[i]);
+						// A batch is flushed when it reaches _thumbnailBuffer items or at the last
 						// added item, so a final partial batch is still saved. With 25 new items
 						// and a buffer of 10, batches of 10, 10 and 5 are written. A buffer of
 						// zero or less never matches the count, so everything goes out as one
 						// batch at the end.
-						if (newList[listIndex].Count == _thumnailBuffer || i == addedItems.Count - 1)
+						if (batches[batchIndex].Count == _thumbnailBuffer || i == addedItems.Count - 1)
 						{
 							// Items are saved to the database before their thumbnails are made,
 							// because ProcessThumbnails names a new thumbnail file after
 							// IdxContentItems.
-							MediaDbDAL.Instance.AddContentItems(newList[listIndex]);
+							MediaDbDAL.Instance.AddContentItems(batches[batchIndex]);
 
-							ProcessThumbnails(newList[listIndex]);
-							MediaDbDAL.Instance.UpdateThumbnails(newList[listIndex]);
+							ProcessThumbnails(batches[batchIndex]);
+							MediaDbDAL.Instance.UpdateThumbnails(batches[batchIndex]);
 							Mediator.Instance.NotifyColleagues(MediatorTopic.VisualizerSearchCompleted, null);
 
-							listIndex++;
-							newList.Add(new List<ContentItem>());
+							batchIndex++;
+							batches.Add(new List<ContentItem>());
 						}
 					}
 
@@ -418,8 +417,8 @@ namespace FENROZA.BackEnd.FileCrawling
 		private void ReconciliationProgress(Object sender, ProgressChangedEventArgs e)
 		{
 			bool wasAddSuccessful = ((e.ProgressPercentage & 0x1) == 0x1);
-			bool wasDeleteSucessful = ((e.ProgressPercentage & 0x2) == 0x2);
-			Mediator.Instance.NotifyColleagues(MediatorTopic.VisualizerSearchCompleted, new Tuple<bool, bool>(wasAddSuccessful, wasDeleteSucessful));
+			bool wasDeleteSuccessful = ((e.ProgressPercentage & 0x2) == 0x2);
+			Mediator.Instance.NotifyColleagues(MediatorTopic.VisualizerSearchCompleted, new Tuple<bool, bool>(wasAddSuccessful, wasDeleteSuccessful));
 		}
 
 		public bool ReadMP3Tag(String strFileName, ref String strArtist, ref String strAlbum)
@@ -455,8 +454,8 @@ namespace FENROZA.BackEnd.FileCrawling
 				// make sure the MP3 tag is actually valid
 				if (BytesRead >= 128)
 				{
-					Encoding AscSC = Encoding.GetEncoding("ISO-8859-1");
-					String strTAG = AscSC.GetString(MP3Tag, 0, 128);
+					Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
+					String strTAG = latin1.GetString(MP3Tag, 0, 128);
 
 					if (strTAG.Substring(0, 3) == "TAG")
 					{
@@ -544,22 +543,22 @@ namespace FENROZA.BackEnd.FileCrawling
 							artist = artistArray[0];
 						}
 						string album = dataReader.GetValue(5) as string;
-						string genre = null;
+						string songArtist = null;
 						if (dataReader.GetValue(6) is string)
 						{
-							genre = dataReader.GetValue(6) as String;
+							songArtist = dataReader.GetValue(6) as String;
 						}
 						else if (dataReader.GetValue(6) is string[])
 						{
-							String[] genreArray = dataReader.GetValue(6) as string[];
-							genre = genreArray[0];
+							String[] songArtistArray = dataReader.GetValue(6) as string[];
+							songArtist = songArtistArray[0];
 						}
 
-						// When there is no artist, the value read from column 6 is used in its
-						// place.
+						// When there is no album artist, the song's artist (column 6) is used in
+						// its place.
 						if (string.IsNullOrEmpty(artist))
 						{
-							artist = genre;
+							artist = songArtist;
 						}
 
 
@@ -574,12 +573,12 @@ namespace FENROZA.BackEnd.FileCrawling
 
                         item.Size = (long)itemSize;
 
-						string[] genreArray2 = dataReader.GetValue(7) as string[];
-						if (genreArray2 != null)
+						string[] genreArray = dataReader.GetValue(7) as string[];
+						if (genreArray != null)
 						{
 							if (!item.ExtendedProperties.ContainsKey("SYSTEM.MUSIC.GENRE"))
 							{
-                                item.ExtendedProperties.Add("SYSTEM.MUSIC.GENRE".ToUpper(), genreArray2[0]);
+                                item.ExtendedProperties.Add("SYSTEM.MUSIC.GENRE", genreArray[0]);
 							}
 						}
 
@@ -589,7 +588,7 @@ namespace FENROZA.BackEnd.FileCrawling
 							item.Tags = String.Empty;
 							foreach (var t in tagsArray)
 							{
-								item.Tags += t.ToString() + ";";
+								item.Tags += t + ";";
 							}
                             if (!item.ExtendedProperties.ContainsKey("SYSTEM.KEYWORDS"))
                             {
