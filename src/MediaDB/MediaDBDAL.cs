@@ -187,14 +187,14 @@ namespace FENROZA.BackEnd.MediaDB
                     if (!string.IsNullOrEmpty(searchTerm))
                     {
                         //note - the list holds the search term and the owners of all aliases matching it
-                        List<String> providerList = new List<string>();
+                        List<String> searchTerms = new List<string>();
 
                         //grab all the alias names
                         IList<Aliase> aliases = GetAlises();
 
                         // The search term itself is always the first entry, so an empty alias
                         // table still searches on the term.
-                        providerList.Add(searchTerm.ToUpper());
+                        searchTerms.Add(searchTerm.ToUpper());
                         if (aliases.Count > 0)
                         {
                             
@@ -204,7 +204,7 @@ namespace FENROZA.BackEnd.MediaDB
                             {
                                 if (alias.Alias.ToUpper().Contains(searchTerm.ToUpper()))
                                 {
-                                    providerList.Add(alias.Owner.ToUpper());
+                                    searchTerms.Add(alias.Owner.ToUpper());
                                 }
                             }
                         }
@@ -212,12 +212,12 @@ namespace FENROZA.BackEnd.MediaDB
                         // The seed is "false" so that the first Combine has something to OR with.
                         // Each entry in the list is ORed, so an item must contain the term or any
                         // matching owner.
-                        System.Linq.Expressions.Expression<Func<ContentItem, bool>> clause22 = d => false;
+                        System.Linq.Expressions.Expression<Func<ContentItem, bool>> searchClause = d => false;
 
-                        foreach (string item in providerList)
+                        foreach (string item in searchTerms)
                         {
-                            System.Linq.Expressions.Expression<Func<ContentItem, bool>> clause21;
-                                clause21 = d => d.DisplayName.ToUpper().Contains(item)
+                            System.Linq.Expressions.Expression<Func<ContentItem, bool>> termClause;
+                                termClause = d => d.DisplayName.ToUpper().Contains(item)
                                 || d.Tags.ToUpper().Contains(item)
                                 || d.Artist.ToUpper().Contains(item)
                                 || d.Album.ToUpper().Contains(item);
@@ -225,10 +225,10 @@ namespace FENROZA.BackEnd.MediaDB
                             // Combine invokes the second lambda with the first one's parameter.
                             // This is how the separately built lambdas share one ContentItem
                             // parameter in the final tree.
-                            clause22 = Instance.Combine<ContentItem>(clause21, clause22);
+                            searchClause = Instance.Combine<ContentItem>(termClause, searchClause);
                         }
 
-                            source = source.Where(clause22);
+                            source = source.Where(searchClause);
                         
                         
                     }
@@ -338,8 +338,7 @@ namespace FENROZA.BackEnd.MediaDB
 
         public IList<ContentItem> GetContentItems(System.Linq.Expressions.Expression<Func<ContentItem, bool>> predicate)
         {
-            var ids = GetContentItems(predicate, MediaSort.None);
-            return ids;
+            return GetContentItems(predicate, MediaSort.None);
         }
         public ContentItem GetContentItemFromMediaId(String MediaId)
         {
@@ -721,9 +720,7 @@ namespace FENROZA.BackEnd.MediaDB
                 {
                     // The whole table is loaded, and Distinct then runs in memory with the
                     // caller's comparer, which the database could not translate.
-                    IEnumerable<ContentItem> ret = db.ContentItems.ToList().Distinct(comparer);
-
-                    toRet = ret.ToList();
+                    toRet = db.ContentItems.ToList().Distinct(comparer).ToList();
                 }
             }
             return toRet;
@@ -1104,7 +1101,7 @@ namespace FENROZA.BackEnd.MediaDB
                         {
                             AddParameter(myCmd, "@LocalThumbnailPath", itm.LocalThumbnailPath);
                             AddParameter(myCmd, "@Url", itm.Url);
-                            int count = myCmd.ExecuteNonQuery();
+                            myCmd.ExecuteNonQuery();
                         }
                     }
                     catch (Exception ex)
