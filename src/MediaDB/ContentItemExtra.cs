@@ -307,11 +307,11 @@ namespace FENROZA.BackEnd.MediaDB
         /// </summary>
         public System.Drawing.Bitmap GetSocialBitmap()
         {
-            string tFile = Path.Combine(FileCrawler.ThumbnailPath, this.IdxContentItems + ".jpeg");
+            string thumbnailFile = Path.Combine(FileCrawler.ThumbnailPath, this.IdxContentItems + ".jpeg");
             System.Drawing.Bitmap img = null;
-            if (File.Exists(tFile))
+            if (File.Exists(thumbnailFile))
             {
-                img = new System.Drawing.Bitmap(tFile);
+                img = new System.Drawing.Bitmap(thumbnailFile);
             }
 
             return img;
@@ -332,8 +332,7 @@ namespace FENROZA.BackEnd.MediaDB
         public bool IsEqual(object obj)
         {
             ContentItem other = obj as ContentItem;
-            bool equal = other != null && this._Url == other._Url;
-            return equal;
+            return other != null && this._Url == other._Url;
         }
 
 
